@@ -105,7 +105,7 @@ namespace GCDB
       
 
 
-        private static void Add_point_db(SQLiteConnection Dwg_database,string Layer, long ObjectHandle, string EntityType, string Symbol,
+        public static void Add_point_db(SQLiteConnection Dwg_database,string Layer, long ObjectHandle, string EntityType, string Symbol,
            double X, double Y, double elevation, string geometry)
         {
             SQLiteCommand command = new SQLiteCommand(Dwg_database);
@@ -142,8 +142,8 @@ namespace GCDB
                 SQLiteCommand command = new SQLiteCommand(dwg_database);
                 if (load_ext)
                 {
-                    command.CommandText = string.Format("select load_extension('{0}')", "libspatialite-4.dll");
-                    command.ExecuteNonQuery();
+                    dwg_database.EnableExtensions(true);
+                    dwg_database.LoadExtension("mod_spatialite");
                     command.CommandText = "select InitSpatialMetaData()";
                     command.ExecuteNonQuery();
                 }
